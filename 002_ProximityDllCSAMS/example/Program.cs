@@ -22,11 +22,11 @@ class Program
         var peer = ProximityDevice.GetDefault();
 
         Step("IsAlive() returns " + nfc.IsAlive(), () => { });
-        Step("StartPublish", () => nfc.StartPublish("http://127.0.0.1/song.mp3", "<DIDL-Lite/>", "42"));
+        Step("StartPublish", () => nfc.StartPublish("http://localhost/song.mp3", "<DIDL-Lite/>", "42"));
         Step("peer arrives", peer.Arrive);
         Step("peer takes the publication", () => PrintTaken(peer));
         Step("peer sends a briveria/dmr record", () => peer.Send("NDEF", Dmr("renderer")));
-        Step("ReponseDmr", () => nfc.ReponseDmr("http://127.0.0.1/renderer"));
+        Step("ReponseDmr", () => nfc.ReponseDmr("http://localhost/renderer"));
         Step("peer takes the publication", () => PrintTaken(peer));
         Step("StartSubscribe(\"briveria/uri\"), peer sends briveria/dmr", () => { nfc.StartSubscribe("briveria/uri"); peer.Send("NDEF", Dmr("renderer")); });
         Step("StopSubscribe, peer sends briveria/dmr", () => { nfc.StopSubscribe(); peer.Send("NDEF", Dmr("renderer")); });

@@ -43,7 +43,12 @@ public class ProximityTests
         var window = new IntPtr(0x2001);
         var nfc = new ProximityDeviceEvents(window);
         Assert.True(nfc.IsAlive());
+        nfc.StartPublish("uri", "didl", "1");
         nfc.Exit();
+        Assert.Empty(peer.TakePublications());
+        peer.Send("NDEF", new NdefMessage { Record("briveria/dmr", "a") }.ToByteArray());
+        nfc.StartPublish("uri", "didl", "1");
+        nfc.ReponseDmr("renderer");
         Assert.False(nfc.IsAlive());
         Assert.Equal(new[] { "0,1", "0,0", "0,0" }, Posted(window));
     }

@@ -85,6 +85,12 @@ namespace ProximityDll_CS_AMS
             {
                 _ProximityDevice.DeviceArrived -= DeviceArrived;
                 _ProximityDevice.DeviceDeparted -= DeviceDeparted;
+                StopPublish();
+                if (subscriptionId != -1)
+                {
+                    _ProximityDevice.StopSubscribingForMessage(subscriptionId);
+                    subscriptionId = -1;
+                }
 
                 NotifyWindow(0, Convert.ToInt32(false));
             }
@@ -124,8 +130,15 @@ namespace ProximityDll_CS_AMS
             // overwritten.
             StopPublish();
             _mutex.WaitOne();
-            publishedMessageId = _ProximityDevice.PublishBinaryMessage("NDEF", nfcMessage, MessageTransmittedHandler);
-            _mutex.ReleaseMutex();
+            try
+            {
+                if (_ProximityDevice != null)
+                    publishedMessageId = _ProximityDevice.PublishBinaryMessage("NDEF", nfcMessage, MessageTransmittedHandler);
+            }
+            finally
+            {
+                _mutex.ReleaseMutex();
+            }
         }
         public void StartPublish(string uri, string didl, string position)
         {
@@ -162,8 +175,15 @@ namespace ProximityDll_CS_AMS
             // overwritten.
             StopPublish();
             _mutex.WaitOne();
-            publishedMessageId = _ProximityDevice.PublishBinaryMessage("NDEF", nfcMessage, MessageTransmittedHandler);
-            _mutex.ReleaseMutex();
+            try
+            {
+                if (_ProximityDevice != null)
+                    publishedMessageId = _ProximityDevice.PublishBinaryMessage("NDEF", nfcMessage, MessageTransmittedHandler);
+            }
+            finally
+            {
+                _mutex.ReleaseMutex();
+            }
         }
 
         public void StopPublish()

@@ -38,6 +38,8 @@ namespace Windows.Networking.Proximity
             return lastId;
         }
 
+        public void StopSubscribingForMessage(long subscriptionId) => subscriptions.Remove(subscriptionId);
+
         public long PublishBinaryMessage(string messageType, IBuffer message, MessageTransmittedHandler handler)
         {
             publications[++lastId] = Tuple.Create(message, handler);

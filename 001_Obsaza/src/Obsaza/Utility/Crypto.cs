@@ -11,8 +11,7 @@ namespace Obsaza.Utility
         
         private static MatchEvaluator eval = delegate(Match match)
         {
-            string v = match.ToString();
-            return v.ToUpper();
+            return match.ToString().ToUpper();
         };
 
 
@@ -22,18 +21,14 @@ namespace Obsaza.Utility
         /// </summary>
         public static string doHMacSH1(string input, string key)
         {
-            string encryptString = "";
+            byte[] keyBytes = Encoding.UTF8.GetBytes(key);
 
-            byte[] keyc = System.Text.Encoding.UTF8.GetBytes(key);
-
-            using(var hmacsha1 = new HMACSHA1(keyc))
+            using(var hmacsha1 = new HMACSHA1(keyBytes))
             {
                 byte[] hash = hmacsha1.ComputeHash(Encoding.UTF8.GetBytes(input));
                 string b64hash = Convert.ToBase64String(hash);
-                encryptString = UrlEncodeUpperCase(b64hash);
+                return UrlEncodeUpperCase(b64hash);
             }
-            
-            return encryptString;
         }
 
         public static string UrlEncodeUpperCase(string value)

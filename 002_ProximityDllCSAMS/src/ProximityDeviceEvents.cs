@@ -4,13 +4,10 @@ using System.Text;
 using System.Threading;
 
 using Windows.Networking.Proximity;
-using Windows.Networking.Sockets;
 using Windows.Storage.Streams;
 using Windows.Networking;
-using Windows.UI.Core;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.WindowsRuntime;
-using Windows.UI.Popups;
 using NdefLibrary.Ndef;
 
 namespace ProximityDll_CS_AMS
@@ -74,9 +71,9 @@ namespace ProximityDll_CS_AMS
         /// </summary>
         public bool IsAlive()
         {
-            bool IsAlive = (_ProximityDevice != null) ? true : false;
-            NotifyWindow(0, Convert.ToInt32(IsAlive));
-            return IsAlive;
+            bool isAlive = _ProximityDevice != null;
+            NotifyWindow(0, Convert.ToInt32(isAlive));
+            return isAlive;
         }
 
         public void Exit()
@@ -258,7 +255,7 @@ namespace ProximityDll_CS_AMS
         /// </summary>
         void NotifyWindow(Int32 wParam, Int32 lParam)
         {
-            if (_ClientWnd != (System.IntPtr)0)
+            if (_ClientWnd != IntPtr.Zero)
             {
                 PostMessage(_ClientWnd, WM_NFC, wParam, lParam);
             }

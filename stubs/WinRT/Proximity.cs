@@ -105,8 +105,3 @@ namespace System.Runtime.InteropServices.WindowsRuntime
         public static byte[] ToArray(this IBuffer source) => (byte[])((global::Windows.Storage.Streams.ArrayBuffer)source).Bytes.Clone();
     }
 }
-
-// Named by ProximityDeviceEvents' usings alone.
-namespace Windows.Networking.Sockets { }
-namespace Windows.UI.Core { }
-namespace Windows.UI.Popups { }

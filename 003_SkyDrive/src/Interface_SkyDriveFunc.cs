@@ -62,7 +62,6 @@ namespace SkyDrive
         public void Browse(string strParameter)
         {
             WritePrivateProfileStringW("SkyDrive", "SkyDrive.exe", "Browse...Start", SKYDRIVE_LOG_PATH);
-                string strSend = @strParameter;
                 Send send = new Send();
                 SkyDriveFunc skydrivetoolbox = new SkyDriveFunc();
 
@@ -70,7 +69,7 @@ namespace SkyDrive
                 WritePrivateProfileStringW("SkyDrive", "SkyDrive.exe", "Browse...Processing", SKYDRIVE_LOG_PATH);
                 // Only surrounding whitespace is trimmed; the folder ID is otherwise passed
                 // unchanged.
-                fi = skydrivetoolbox.Browse(strSend.Trim());
+                fi = skydrivetoolbox.Browse(strParameter.Trim());
 
                 string strResult = "";
 
@@ -106,13 +105,12 @@ namespace SkyDrive
             // BrowseEX logs under the same "Browse..." texts as Browse, so the log alone does not
             // show which of the two ran.
             WritePrivateProfileStringW("SkyDrive", "SkyDrive.exe", "Browse...Start", SKYDRIVE_LOG_PATH);
-            string strSend = @strParameter;
             Send send = new Send();
             SkyDriveFunc skydrivetoolbox = new SkyDriveFunc();
 
             FileInfo fi;
             WritePrivateProfileStringW("SkyDrive", "SkyDrive.exe", "Browse...Processing", SKYDRIVE_LOG_PATH);
-            fi = skydrivetoolbox.BrowseEX(strSend.Trim());
+            fi = skydrivetoolbox.BrowseEX(strParameter.Trim());
 
             string strResult = "";
 
@@ -213,8 +211,7 @@ namespace SkyDrive
             WritePrivateProfileStringW("SkyDrive", "SkyDrive.exe", "Delete...Start", SKYDRIVE_LOG_PATH);
                 // Delete takes the whole parameter as a single ID with no splitting, so a '*' in
                 // it is passed on as part of the ID.
-                string strParameters = strParameter;
-                string strID = strParameters;
+                string strID = strParameter;
             int iReturn = 0;
 
                 Send send = new Send();
